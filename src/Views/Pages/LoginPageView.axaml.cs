@@ -12,7 +12,7 @@ namespace Gml.Launcher.Views.Pages;
 /// View for LoginPageViewModel; the AXAML binds commands through the LoginPageRoot name so account
 /// items reach it.
 /// </summary>
-public class LoginPageView : ReactiveUserControl<LoginPageViewModel>
+public partial class LoginPageView : ReactiveUserControl<LoginPageViewModel>
 {
     public LoginPageView()
     {

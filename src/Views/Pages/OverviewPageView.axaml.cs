@@ -19,11 +19,103 @@ using Gml.Launcher.ViewModels.Pages;
 using Gml.Launcher.Views.Components;
 using LauncherResources = Gml.Launcher.Assets.Resources.Resources;
 using ProgressBar = Gml.Launcher.Views.Components.ProgressBar;
+using System.Diagnostics.CodeAnalysis;
+using Avalonia.Data.Converters;
+using Avalonia.Input;
+using Avalonia.Interactivity;
+using Avalonia.Markup.Xaml;
+using Gml.Launcher.Infrastructure;
+using Gml.Web.Api.Domains.News;
+using TheArtOfDev.HtmlRenderer.Avalonia;
+using NewsView = Gml.Web.Api.Dto.Web.NewsView;
 
 namespace Gml.Launcher.Views.Pages;
 
 public partial class OverviewPageView : ReactiveUserControl<OverviewPageViewModel>
 {
+    public OverviewPageView()
+    {
+        InitializeComponent();
+    }
+
+    [SuppressMessage("ReSharper", "StringLiteralTypo")]
+    private void InitializeComponent() {
+      // The view is built in code: there is no .axaml to load.
+      BuildLayout(this);
+    }
+
+    private IDataTemplate CreateNewsItemTemplate()
+    {
+        // The template ignores the item it receives; each card's bindings resolve Title, Content
+        // and Date against the DataContext it gets.
+        return new FuncDataTemplate<object>((_, _) => BuildNewsCard());
+    }
+
+    private static Control BuildNewsCard()
+    {
+        var card = new Border
+        {
+            BorderThickness = new Thickness(1),
+            CornerRadius = new CornerRadius(8),
+            Padding = new Thickness(12),
+            Margin = new Thickness(0, 0, 0, 10),
+            Cursor = new Cursor(StandardCursorType.Hand)
+        };
+        // This class lets styles target news cards.
+        card.Classes.Add("NewsCard");
+        // Resource observables keep card colours in step when the theme's resources change at
+        // runtime.
+        card.Bind(Border.BackgroundProperty, card.GetResourceObservable("FormBackgroundColor"));
+        card.Bind(Border.BorderBrushProperty, card.GetResourceObservable("FormBorderColor"));
+        // Bubble lets presses on the title, body or date reach the card, so the whole card acts as
+        // one click target.
+        card.AddHandler(InputElement.PointerPressedEvent, OnNewsPointerPressed,
+            RoutingStrategies.Direct | RoutingStrategies.Bubble);
+
+        var content = new StackPanel
+        {
+            Spacing = 8
+        };
+        card.Child = content;
+
+        var title = new TextBlock
+        {
+            FontSize = 15,
+            FontWeight = FontWeight.Bold,
+            TextWrapping = TextWrapping.Wrap
+        };
+        title.Bind(TextBlock.TextProperty, new Binding("Title"));
+        title.Bind(TextBlock.ForegroundProperty, title.GetResourceObservable("PrimaryColor"));
+        content.Children.Add(title);
+
+        var body = new HtmlPanel();
+        body.Bind(HtmlControl.TextProperty, new Binding("Content")
+        {
+            Converter = (IValueConverter)new NewsContentColorConverter().ProvideValue(null!)
+        });
+        content.Children.Add(body);
+
+        var date = new TextBlock
+        {
+            FontSize = 12
+        };
+        // HH is the 24-hour clock, so an afternoon time like 2:07 PM shows as 14:07.
+        date.Bind(TextBlock.TextProperty, new Binding("Date")
+        {
+            StringFormat = "{0:dd.MM.yyyy HH:mm}"
+        });
+        date.Bind(TextBlock.ForegroundProperty, date.GetResourceObservable("PrimaryColor"));
+        content.Children.Add(date);
+
+        return card;
+    }
+
+    private static void OnNewsPointerPressed(object? sender, PointerPressedEventArgs e)
+    {
+        if ((sender as Control)?.DataContext is LauncherNewsItem item)
+            LinkOpener.Open(item.Url);
+    }
+
     /// <summary>
     /// Svg controls resolve their relative Path against this base URI, so every icon path in this
     /// view is looked up relative to the assembly named here; renaming the assembly or moving the
@@ -262,9 +354,9 @@ public partial class OverviewPageView : ReactiveUserControl<OverviewPageViewMode
 
         var modsButton = CreateActionButton("Additional", "GoToModsCommand", "/Assets/Images/document.svg", 16, LauncherResources.ModsList);
         modsButton.Bind(Visual.IsVisibleProperty, new Binding("HasMods"));
-        // The mods button is shown only when the profile has mods, and it stays disabled while the
-        // backend is active, which is independent of the button's command.
-        modsButton.Bind(InputElement.IsEnabledProperty, new Binding("IsBackendInactive"));
+        // The mods button is shown only when the profile has mods, and it is enabled only while the
+        // backend is reachable, since the mods list comes from it.
+        modsButton.Bind(InputElement.IsEnabledProperty, new Binding("!IsBackendInactive"));
         actionsPanel.Children.Add(modsButton);
 
         actionsPanel.Children.Add(CreateActionButton("Additional", "ShowReinstallDialogCommand", "/Assets/Images/download.svg", 15, LauncherResources.Reinstall));
@@ -329,10 +421,10 @@ public partial class OverviewPageView : ReactiveUserControl<OverviewPageViewMode
 
         var newsList = new ItemsControl();
         newsList.Bind(ItemsControl.ItemsSourceProperty, new Binding("NewsItems"));
-        // Each LauncherNewsItem gets a freshly built card from CreateNewsCard. The template
+        // Each LauncherNewsItem gets a freshly built card from BuildNewsCard. The template
         // ignores both lambda arguments, so the card relies on its inherited DataContext for its
         // values.
-        newsList.DataTemplates.Add(new FuncDataTemplate<LauncherNewsItem>((_, _) => CreateNewsCard()));
+        newsList.DataTemplates.Add(new FuncDataTemplate<LauncherNewsItem>((_, _) => BuildNewsCard()));
         newsScrollViewer.Content = newsList;
 
         newsGrid.Children.Add(newsScrollViewer);

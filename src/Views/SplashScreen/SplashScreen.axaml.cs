@@ -11,7 +11,7 @@ using ReactiveUI;
 
 namespace Gml.Launcher.Views.SplashScreen;
 
-public class SplashScreen : ReactiveWindow<SplashScreenViewModel>
+public partial class SplashScreen : ReactiveWindow<SplashScreenViewModel>
 {
     public SplashScreen()
     {

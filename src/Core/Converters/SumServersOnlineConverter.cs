@@ -1,0 +1,25 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using Avalonia.Data.Converters;
+using Gml.Client.Models;
+
+namespace Gml.Launcher.Core.Converters;
+
+/// <summary>
+/// Суммарный онлайн всех серверов профиля.
+/// </summary>
+public class SumServersOnlineConverter : IValueConverter
+{
+    public object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture)
+    {
+        var online = value is IEnumerable<ServerReadDto> servers ? servers.Sum(server => server.Online) : 0;
+        return targetType == typeof(string) ? online.ToString(culture) : online;
+    }
+
+    public object? ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture)
+    {
+        throw new NotSupportedException();
+    }
+}
