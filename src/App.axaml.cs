@@ -28,7 +28,7 @@ public partial class App : Application
 
     public override void OnFrameworkInitializationCompleted()
     {
-        RegisterServices();
+        RegisterLauncherServices();
 
         if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
         {
@@ -43,7 +43,7 @@ public partial class App : Application
     /// <summary>
     /// Регистрирует сервисы и страницы, которые берут модели представлений из Splat.
     /// </summary>
-    public static void RegisterServices()
+    public static void RegisterLauncherServices()
     {
         var storage = new StorageService();
         var manager = new GmlClientManager(HostUrl, SplashScreenViewModel.DefaultInstallationFolder);

@@ -57,7 +57,7 @@ public sealed class Sandbox : IAsyncDisposable
     {
         var first = _server is null && Url.EndsWith(":9");
         await StopServerAsync();
-        _server = StandInServer.StandIn.Build(["--urls", first ? "http://127.0.0.1:0" : Url]);
+        _server = StandIn.Build(["--urls", first ? "http://127.0.0.1:0" : Url]);
         await _server.StartAsync();
         if (!first)
             return;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using Avalonia.Data;
 using Avalonia.Data.Converters;
 using Gml.Client.Models;
 
@@ -18,8 +19,7 @@ public class SumServersOnlineConverter : IValueConverter
         return targetType == typeof(string) ? online.ToString(culture) : online;
     }
 
+    // Run.Text binds two-way by default: the total is never written back to the profile.
     public object? ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture)
-    {
-        throw new NotSupportedException();
-    }
+        => BindingOperations.DoNothing;
 }
