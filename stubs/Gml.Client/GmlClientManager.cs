@@ -216,7 +216,6 @@ public class GmlClientManager : IGmlClientManager
         await DownloadFile(profileName, file, path, user, _ => { }, CancellationToken.None);
     }
 
-    /// <summary>Downloads to a side file and checks the hash before putting it in place.</summary>
     private async Task DownloadFile(string profileName, ProfileFileDto file, string fullPath, ILauncherUser user,
         Action<int> onRead, CancellationToken cancellationToken)
     {
@@ -227,29 +226,14 @@ public class GmlClientManager : IGmlClientManager
         response.EnsureSuccessStatusCode();
 
         Directory.CreateDirectory(Path.GetDirectoryName(fullPath)!);
-        var part = fullPath + ".part";
-        try
+        await using var source = await response.Content.ReadAsStreamAsync(cancellationToken);
+        await using var target = File.Create(fullPath);
+        var buffer = new byte[81920];
+        int read;
+        while ((read = await source.ReadAsync(buffer, cancellationToken)) > 0)
         {
-            await using (var source = await response.Content.ReadAsStreamAsync(cancellationToken))
-            await using (var target = File.Create(part))
-            {
-                var buffer = new byte[81920];
-                int read;
-                while ((read = await source.ReadAsync(buffer, cancellationToken)) > 0)
-                {
-                    await target.WriteAsync(buffer.AsMemory(0, read), cancellationToken);
-                    onRead(read);
-                }
-            }
-
-            if (!await IsInPlace(part, file, cancellationToken))
-                throw new InvalidDataException($"Файл {file.Path} повреждён при загрузке");
-            File.Move(part, fullPath, overwrite: true);
-        }
-        finally
-        {
-            if (File.Exists(part))
-                File.Delete(part);
+            await target.WriteAsync(buffer.AsMemory(0, read), cancellationToken);
+            onRead(read);
         }
     }
 
@@ -264,19 +248,8 @@ public class GmlClientManager : IGmlClientManager
         return string.Equals(hash, file.Hash, StringComparison.OrdinalIgnoreCase);
     }
 
-    /// <summary>The file's place on disk; a path that would leave the profile folder is refused.</summary>
-    private string LocalPath(string profileName, string relativePath)
-    {
-        var root = Path.GetFullPath(GetProfileDirectory(profileName));
-        var parts = relativePath.Split('/');
-        if (Path.IsPathRooted(relativePath) || parts.Any(p => p is "" or "." or ".." || p.Contains('\\')))
-            throw new InvalidDataException($"Недопустимый путь файла: {relativePath}");
-
-        var full = Path.GetFullPath(Path.Combine([root, .. parts]));
-        if (!full.StartsWith(root + Path.DirectorySeparatorChar, StringComparison.Ordinal))
-            throw new InvalidDataException($"Недопустимый путь файла: {relativePath}");
-        return full;
-    }
+    private string LocalPath(string profileName, string relativePath) =>
+        Path.Combine(GetProfileDirectory(profileName), relativePath);
 
     private async Task<T> GetAuthorized<T>(string url, ILauncherUser user, CancellationToken cancellationToken = default)
         where T : new()

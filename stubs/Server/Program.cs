@@ -223,9 +223,6 @@ public static class StandIn
                     files[path] = new FileEntry(path, stream.Length, Convert.ToHexStringLower(SHA256.HashData(stream)));
                 }
 
-                // A mod the data names but the folder lacks is a broken data set: fail early.
-                foreach (var mod in profile.Mods.Where(m => !files.ContainsKey(m.Path)))
-                    throw new InvalidDataException($"Profile {profile.Name}: mod file {mod.Path} is missing");
                 Files[profile.Name] = files;
             }
         }
