@@ -21,8 +21,8 @@ public class SplashScreenViewModel : WindowViewModelBase
     /// <summary>Ключ хранилища с выбранной папкой установки.</summary>
     public const string InstallationFolderKey = "InstallationFolder";
 
-    public static string DefaultInstallationFolder { get; } = Path.Combine(
-        Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "LorlevoLauncher");
+    public static string DefaultInstallationFolder { get; } = Path.Combine(Environment.GetFolderPath(
+        Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify), "LorlevoLauncher");
 
     private readonly IStorageService _storageService;
     private readonly IGmlClientManager _manager;

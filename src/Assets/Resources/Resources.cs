@@ -10,7 +10,7 @@ public static class Resources
     public static string Login => "Логин";
     public static string Password => "Пароль";
     public static string AuthButtonText => "Войти";
-    public static string TwoFactorTitle => "Двухфакторная аутентификация";
+    public static string TwoFactorTitle => "Подтверждение входа";
     public static string TwoFactorDescription => "Введите шестизначный код из приложения-аутентификатора.";
     public static string OnServers => "На серверах";
     public static string PlayersShort => "игр.";

@@ -13,8 +13,9 @@ namespace Gml.Launcher.Core.Services;
 /// </summary>
 public class StorageService(string? filePath = null) : IStorageService
 {
-    private readonly string _filePath = filePath ?? Path.Combine(
-        Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "LorlevoLauncher", "storage.json");
+    // DoNotVerify: on a new system the folder does not exist yet, and the path must not come back empty.
+    private readonly string _filePath = filePath ?? Path.Combine(Environment.GetFolderPath(
+        Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify), "LorlevoLauncher", "storage.json");
 
     // One gate per service keeps concurrent writes from interleaving on the same file.
     private readonly SemaphoreSlim _gate = new(1, 1);

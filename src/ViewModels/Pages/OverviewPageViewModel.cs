@@ -101,7 +101,8 @@ public class OverviewPageViewModel : PageViewModelBase
                 return;
 
             DeleteClientFiles(profile, keepUserData: !RemoveUserData);
-            await StartGameAsync();
+            // Through the command, so Play stays disabled while this game runs.
+            await StartGameCommand.Execute();
         });
         DeleteCommand = ReactiveCommand.Create(() =>
         {
