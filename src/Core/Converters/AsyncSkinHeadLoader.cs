@@ -1,12 +1,9 @@
 using System;
-using System.IO;
-using System.Net.Http;
 using System.Threading.Tasks;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
-using Sentry;
 
 namespace Gml.Launcher.Core.Converters;
 
@@ -15,8 +12,6 @@ namespace Gml.Launcher.Core.Converters;
 /// </summary>
 public class AsyncSkinHeadLoader
 {
-    private static readonly HttpClient Http = new();
-
     public static readonly AttachedProperty<string?> UserNameProperty =
         AvaloniaProperty.RegisterAttached<AsyncSkinHeadLoader, Image, string?>("UserName");
 
@@ -46,30 +41,17 @@ public class AsyncSkinHeadLoader
     private static async Task LoadAsync(Image image)
     {
         var url = GetSource(image);
-        if (!Uri.TryCreate(url, UriKind.Absolute, out var uri) || uri.Scheme is not ("http" or "https"))
+        var skin = await AsyncStreamToImageLoader.DownloadAsync(url);
+
+        // A newer address may have been set while this one was loading.
+        if (skin is null || GetSource(image) != url)
         {
             return;
         }
 
-        try
-        {
-            var bytes = await Http.GetByteArrayAsync(uri);
-            var skin = new Bitmap(new MemoryStream(bytes));
-
-            // A newer address may have been set while this one was loading.
-            if (GetSource(image) != url)
-            {
-                return;
-            }
-
-            // The face is 8x8 at (8, 8) on a 64-wide skin; HD skins scale both.
-            var scale = Math.Max(1, skin.PixelSize.Width / 64);
-            RenderOptions.SetBitmapInterpolationMode(image, BitmapInterpolationMode.None);
-            image.Source = new CroppedBitmap(skin, new PixelRect(8 * scale, 8 * scale, 8 * scale, 8 * scale));
-        }
-        catch (Exception exception)
-        {
-            SentrySdk.CaptureException(exception);
-        }
+        // The face is 8x8 at (8, 8) on a 64-wide skin; HD skins scale both.
+        var scale = Math.Max(1, skin.PixelSize.Width / 64);
+        RenderOptions.SetBitmapInterpolationMode(image, BitmapInterpolationMode.None);
+        image.Source = new CroppedBitmap(skin, new PixelRect(8 * scale, 8 * scale, 8 * scale, 8 * scale));
     }
 }

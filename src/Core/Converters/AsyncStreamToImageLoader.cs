@@ -36,38 +36,47 @@ public class AsyncStreamToImageLoader
     // Fire and forget: LoadAsync reports its own failures.
     private static void StartLoading(Control control) => _ = LoadAsync(control);
 
-    private static async Task LoadAsync(Control control)
+    /// <summary>
+    /// Скачивает картинку; null, если адрес не http(s) или загрузка не удалась.
+    /// </summary>
+    internal static async Task<Bitmap?> DownloadAsync(string? url)
     {
-        var url = GetSource(control);
         if (!Uri.TryCreate(url, UriKind.Absolute, out var uri) || uri.Scheme is not ("http" or "https"))
         {
-            return;
+            return null;
         }
 
         try
         {
             var bytes = await Http.GetByteArrayAsync(uri);
-            var bitmap = await Task.Run(() => new Bitmap(new MemoryStream(bytes)));
-
-            // A newer address may have been set while this one was loading.
-            if (GetSource(control) != url)
-            {
-                return;
-            }
-
-            switch (control)
-            {
-                case BackgroundComponent background:
-                    background.Source = bitmap;
-                    break;
-                case Image image:
-                    image.Source = bitmap;
-                    break;
-            }
+            return await Task.Run(() => new Bitmap(new MemoryStream(bytes)));
         }
         catch (Exception exception)
         {
             SentrySdk.CaptureException(exception);
+            return null;
+        }
+    }
+
+    private static async Task LoadAsync(Control control)
+    {
+        var url = GetSource(control);
+        var bitmap = await DownloadAsync(url);
+
+        // A newer address may have been set while this one was loading.
+        if (bitmap is null || GetSource(control) != url)
+        {
+            return;
+        }
+
+        switch (control)
+        {
+            case BackgroundComponent background:
+                background.Source = bitmap;
+                break;
+            case Image image:
+                image.Source = bitmap;
+                break;
         }
     }
 }
