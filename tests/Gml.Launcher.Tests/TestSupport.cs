@@ -10,7 +10,9 @@ using Gml.Launcher;
 using Gml.Launcher.Core.Services;
 using Gml.Launcher.Tests;
 using Microsoft.AspNetCore.Builder;
+using Gml.Client.Interfaces;
 using ReactiveUI;
+using Splat;
 
 [assembly: Avalonia.Headless.AvaloniaTestApplication(typeof(TestApp))]
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -43,6 +45,7 @@ public sealed class Sandbox : IAsyncDisposable
         Storage = new StorageService(Path.Combine(Folder, "storage.json"));
         Manager = new GmlClientManager(Url, Path.Combine(Folder, "game"));
         Checker = new BackendChecker(Manager);
+        Register();
     }
 
     public static async Task<Sandbox> StartAsync()
@@ -66,6 +69,15 @@ public sealed class Sandbox : IAsyncDisposable
         Manager = new GmlClientManager(Url, Path.Combine(Folder, "game"));
         Checker = new BackendChecker(Manager);
         SiteAccountService.SiteUrl = Url;
+        Register();
+    }
+
+    // Pages that open other pages leave some services to Splat, as in the launcher.
+    private void Register()
+    {
+        Locator.CurrentMutable.RegisterConstant<IStorageService>(Storage);
+        Locator.CurrentMutable.RegisterConstant<IGmlClientManager>(Manager);
+        Locator.CurrentMutable.RegisterConstant<IBackendChecker>(Checker);
     }
 
     public async Task StopServerAsync()

@@ -17,13 +17,21 @@ public class StorageService(string? filePath = null) : IStorageService
     private readonly string _filePath = filePath ?? Path.Combine(Environment.GetFolderPath(
         Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify), "LorlevoLauncher", "storage.json");
 
-    // One gate per service keeps concurrent writes from interleaving on the same file.
+    // One gate per service: a read never meets a half-written file, and writes never interleave.
     private readonly SemaphoreSlim _gate = new(1, 1);
 
     public async Task<T?> GetAsync<T>(string key)
     {
-        var values = await ReadAsync();
-        return values.TryGetPropertyValue(key, out var node) && node is not null ? node.Deserialize<T>() : default;
+        await _gate.WaitAsync();
+        try
+        {
+            var values = await ReadAsync();
+            return values.TryGetPropertyValue(key, out var node) && node is not null ? node.Deserialize<T>() : default;
+        }
+        finally
+        {
+            _gate.Release();
+        }
     }
 
     public async Task SetAsync<T>(string key, T value)
