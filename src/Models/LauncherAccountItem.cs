@@ -23,7 +23,7 @@ public class LauncherAccountItem(AuthLauncherUser user, bool isCurrent)
 
     public string TextureUrl => User.TextureUrl ?? string.Empty;
 
-    public bool HasTexture => IsTextureUrl(TextureUrl) || !string.IsNullOrWhiteSpace(Name);
+    public bool HasTexture => IsTextureUrl(TextureUrl);
 
     /// <summary>
     /// The current account takes priority and reads as active even when its session has expired.
