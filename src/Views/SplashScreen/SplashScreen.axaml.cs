@@ -1,5 +1,3 @@
-using System.CodeDom.Compiler;
-using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
@@ -47,15 +45,5 @@ public partial class SplashScreen : ReactiveWindow<SplashScreenViewModel>
         {
             DataContext = new MainWindowViewModel(ViewModel?.AuthenticatedUser, null, null, null)
         };
-    }
-
-    [GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.3.0")]
-    [ExcludeFromCodeCoverage]
-    public void InitializeComponent(bool loadXaml = true, bool attachDevTools = true)
-    {
-        if (loadXaml)
-        {
-            global::Avalonia.Markup.Xaml.AvaloniaXamlLoader.Load((object)this);
-        }
     }
 }
