@@ -20,7 +20,6 @@ using Gml.Launcher.Views.Components;
 using LauncherResources = Gml.Launcher.Assets.Resources.Resources;
 using ProgressBar = Gml.Launcher.Views.Components.ProgressBar;
 using System.Diagnostics.CodeAnalysis;
-using Avalonia.Data.Converters;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
@@ -91,7 +90,7 @@ public partial class OverviewPageView : ReactiveUserControl<OverviewPageViewMode
         var body = new HtmlPanel();
         body.Bind(HtmlControl.TextProperty, new Binding("Content")
         {
-            Converter = (IValueConverter)new NewsContentColorConverter().ProvideValue(null!)
+            Converter = new NewsContentColorConverter()
         });
         content.Children.Add(body);
 
